@@ -206,7 +206,7 @@ namespace netForum.Controllers
 			}
 			else
 			{
-				HttpCookie cookie = Request.Cookies["widgets"];
+				HttpCookie cookie = Response.Cookies.AllKeys.Contains("widgets") ? Response.Cookies["widgets"] : Request.Cookies["widgets"];
 
 				if (cookie == null)
 					cookie = new HttpCookie("widgets");
