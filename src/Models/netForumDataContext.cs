@@ -18,7 +18,6 @@ namespace netForum.Models
 
 		public Table<netF_Forum> netF_Forums { get { return GetTable<netF_Forum>(); } }
 		public Table<netF_Board> netF_Boards { get { return GetTable<netF_Board>(); } }
-		public Table<netF_Topic> netF_Topics { get { return GetTable<netF_Topic>(); } }
 		public Table<netF_Post> netF_Posts { get { return GetTable<netF_Post>(); } }
 		public Table<netF_WidgetPosition> netF_WidgetPositions { get { return GetTable<netF_WidgetPosition>(); } }
 
