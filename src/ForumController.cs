@@ -44,6 +44,7 @@ namespace netForum.Controllers
 			return View();
 		}
 
+		[Authorize]
 		public JsonResult AddBoard(netF_Board board)
 		{
 			var db = new netForumDataContext();
@@ -201,6 +202,7 @@ namespace netForum.Controllers
 				else
 				{
 					widget.WidgetPosition = widgetPosition;
+					widget.WidgetPositionIndex = widgetPositionIndex;
 				}
 				db.SubmitChanges();
 			}

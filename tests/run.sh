@@ -28,8 +28,8 @@ check Edit "$posted" "$(curl -s $B/Edit/3; curl -s -d Name=x -w '%{http_code} %{
 check "Index2 and ForumStats: active forums and boards" "$boards" "$(curl -s $B/Index2; curl -s $B/ForumStats)"
 check Search '[{"Subject":"Hello","Id":1}] []' "$(curl -s "$B/Search?keyword=world") $(curl -s "$B/Search?keyword=dogs")"
 check RecentTopics '[{"Id":2,"Subject":"Cats",*},{"Id":1,*},{"Id":1,*}]' "$(curl -s $B/RecentTopics)"
-check AddBoard "{\"Id\":2,\"ForumId\":3,\"Name\":\"News\",*2|22222222-2222-2222-2222-222222222222?$forum1{\"Id\":2,\"ForumId\":3,\"Name\":\"News\"}]}]*\"Boards\":2*" \
-	"$(curl -s -u bob:pw2 -d 'Name=News&ForumId=3' $B/AddBoard; db 'SELECT SortOrder, CreatedBy FROM netF_Boards WHERE Id = 2'; curl -s $B/Index2 $B/ForumStats)"
+check AddBoard "401 {\"Id\":2,\"ForumId\":3,\"Name\":\"News\",*2|22222222-2222-2222-2222-222222222222?$forum1{\"Id\":2,\"ForumId\":3,\"Name\":\"News\"}]}]*\"Boards\":2*" \
+	"$(curl -s -o /dev/null -w '%{http_code} ' -d 'Name=Spam&ForumId=3' $B/AddBoard; curl -s -u bob:pw2 -d 'Name=News&ForumId=3' $B/AddBoard; db 'SELECT SortOrder, CreatedBy FROM netF_Boards WHERE Id = 2'; curl -s $B/Index2 $B/ForumStats)"
 check "DeleteBoard by a non-administrator" '*"Name":"News"*' "$(curl -s -u bob:pw2 $B/DeleteBoard/2; curl -s $B/Index2)"
 check DeleteBoard "$boards" "$(curl -s -u ann:pw1 $B/DeleteBoard/2; curl -s $B/Index2 $B/ForumStats)"
 
