@@ -21,19 +21,18 @@ namespace netForum.Controllers
 		public JsonResult Index2()
 		{
 			var db = new netForumDataContext();
-			netF_Forum forum = new netF_Forum();
 			List<netF_GetBoardsResult> boards = db.netF_GetBoards().ToList();
-			var forums = (from forum2 in db.netF_Forums
-							 where forum2.Active == true
+			var forums = (from forum in db.netF_Forums
+							 where forum.Active == true
 							 select new ForumResult()
 							 {
-								 Id = forum2.Id,
-								 Name = forum2.Name
+								 Id = forum.Id,
+								 Name = forum.Name
 							 }).ToList();
 
-			foreach (ForumResult forum2 in forums)
+			foreach (ForumResult forum in forums)
 			{
-				forum2.Boards = boards.Where(b => b.ForumId == forum2.Id).ToList();
+				forum.Boards = boards.Where(b => b.ForumId == forum.Id).ToList();
 			}
 
 			return Json(forums);
